@@ -67,6 +67,7 @@ namespace RedBlackTreeSimulator
             
             // That establishes the needed connections between the containing node and the PopupMenu.
 
+            PlacementTarget = node.PolygonDraw;
             // Listen for the cursors leaving the node
             node.PolygonDraw.MouseLeave += (sender, e) => { m_timer.Start(); };
 
