@@ -74,6 +74,7 @@ namespace RedBlackLib.Tests
 
             var loaded = RBTree<int>.Deserialize(new MemoryStream(stream.ToArray()));
             Assert.Equal(tree.ToString(), loaded.ToString());
+            CheckRules(loaded.Root);
         }
 
         [Fact]
@@ -122,14 +123,20 @@ namespace RedBlackLib.Tests
         [Fact]
         public void MixedInsertsAndRemoves_KeepTheRedBlackRules()
         {
-            var tree = new RBTree<int>(Enumerable.Range(1, 40));
-            tree.Insert(Enumerable.Range(41, 40).Reverse());
-            tree.Remove(Enumerable.Range(1, 30).Select(i => i * 2));
-            tree.Remove(Enumerable.Range(50, 25).Reverse());
-
-            Assert.Null(tree.Root.Parent);
-            CheckRules(tree.Root);
-            Assert.Equal(Enumerable.Range(1, 80).Where(i => (i > 60 || i % 2 == 1) && (i < 50 || i > 74)), Values(tree));
+            // This scrambled order reaches every rebalancing case of Remove, on both sides.
+            var tree = new RBTree<int>();
+            for (int i = 0; i < 31; i++)
+            {
+                tree.Insert(i * 13 % 31);
+                CheckRules(tree.Root);
+            }
+            for (int i = 0; i < 23; i++)
+            {
+                tree.Remove(i * 11 % 31);
+                Assert.Null(tree.Root.Parent);
+                CheckRules(tree.Root);
+            }
+            Assert.Equal(Enumerable.Range(23, 8).Select(i => i * 11 % 31).OrderBy(v => v), Values(tree));
         }
     }
 }
