@@ -703,7 +703,9 @@ namespace RedBlackLib
             xw.WriteWhitespace("\n");
             xw.WriteStartElement("root");
             xw.WriteWhitespace("\n");
-            Root.Serialize(xw);
+            // An empty tree writes an empty "root" element.
+            if (Root != null)
+                Root.Serialize(xw);
             xw.WriteEndElement();
             xw.WriteWhitespace("\n");
             xw.WriteEndDocument();
@@ -731,10 +733,14 @@ namespace RedBlackLib
             nav = xpdoc.CreateNavigator();
             t = new RBTree<T>();
             // Moves from the document node onto the "root" element, whose child elements describe
-            // the top node.
+            // the top node; without a "value" child the tree is empty.
             nav.MoveToFirstChild();
 
-            t.Root = RBNode<T>.Deserialize(nav, null);
+            if (nav.MoveToChild("value", ""))
+            {
+                nav.MoveToParent();
+                t.Root = RBNode<T>.Deserialize(nav, null);
+            }
             // The caller's stream is closed here. Serialize also closes the stream through the
             // writer.
             stream.Close();

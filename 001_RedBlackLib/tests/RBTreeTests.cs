@@ -75,6 +75,10 @@ namespace RedBlackLib.Tests
             var loaded = RBTree<int>.Deserialize(new MemoryStream(stream.ToArray()));
             Assert.Equal(tree.ToString(), loaded.ToString());
             CheckRules(loaded.Root);
+
+            var empty = new MemoryStream();
+            new RBTree<int>().Serialize(empty);
+            Assert.Null(RBTree<int>.Deserialize(new MemoryStream(empty.ToArray())).Root);
         }
 
         [Fact]

@@ -196,9 +196,9 @@ namespace RedBlackTreeSimulator
             // it grows eightfold about its centre and fades out over the same 600 ms.
             DoubleAnimation grow = new DoubleAnimation(1, 8, new Duration(TimeSpan.FromMilliseconds(600)));
             DoubleAnimation fade = new DoubleAnimation(1, 0, new Duration(TimeSpan.FromMilliseconds(600)));
-            // Takes the copy back off the canvas once the animation ends, so repeated hovers don't
-            // leave rectangles behind. m_canvas must still be set by then.
-            grow.Completed += (sender, e) => { m_canvas.Children.Remove(rect); };
+            // Takes the copy back off whatever canvas holds it once the animation ends, so repeated
+            // hovers don't leave rectangles behind, even if the node has moved or left its canvas.
+            grow.Completed += (sender, e) => { Panel p = rect.Parent as Panel; if (p != null) p.Children.Remove(rect); };
 
             rect.RenderTransform.BeginAnimation(ScaleTransform.ScaleXProperty, grow);
             rect.RenderTransform.BeginAnimation(ScaleTransform.ScaleYProperty, grow);

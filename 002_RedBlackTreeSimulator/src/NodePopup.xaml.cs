@@ -75,20 +75,23 @@ namespace RedBlackTreeSimulator
             m_timer.Elapsed += new System.Timers.ElapsedEventHandler(m_timer_Elapsed);
 
             // This action will be taken when some other popup menu decides to close all other Popups
-            CloseAll += (sender, e) => 
+            EventHandler closeHandler = (sender, e) => 
                         { 
-                            // Every popup subscribes to the static CloseAll, so one call reaches
-                            // all live popups; stopping the timer first keeps a pending tick from
-                            // closing it again later.
+                            // Every open popup is subscribed to the static CloseAll, so one call
+                            // reaches all of them; stopping the timer first keeps a pending tick
+                            // from closing it again later.
                             m_timer.Stop();
                             IsOpen = false; 
                         };
+            // Subscribing only while open keeps the static event from holding closed popups alive.
+            Opened += (sender, e) => { CloseAll += closeHandler; };
+            Closed += (sender, e) => { CloseAll -= closeHandler; };
 
             // When the cursor enters the node, all other popup menus will instantly close
             node.PolygonDraw.MouseEnter += (sender, e) =>
             {
                 // Closing all others before opening this one keeps at most one popup open at a
-                // time; since this popup is subscribed too, it is closed and then reopened here.
+                // time; if this popup is open too, it is closed and then reopened here.
                 m_timer.Stop();
                 CloseAllPopups();
                 this.IsOpen = true;
@@ -100,7 +103,7 @@ namespace RedBlackTreeSimulator
         /// </summary>
         public static void CloseAllPopups()
         {
-            // The static event is null until the first popup has been constructed.
+            // The static event is null while no popup is open.
             if (CloseAll != null)
             {
                 CloseAll(null, new EventArgs());

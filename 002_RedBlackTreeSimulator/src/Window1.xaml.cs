@@ -233,22 +233,29 @@ namespace RedBlackTreeSimulator
             if (sfd.ShowDialog(this) != true)
                 return;
             
-            // Create stream to save image
-            FileStream stream = new FileStream(sfd.FileName, FileMode.Create);
-         
-            // Update canvas size and draw it to a rendertarget
-            m_canvas.Measure(new Size(m_canvas.Width, m_canvas.Height));
-            m_canvas.Arrange(new Rect(0, 0, m_canvas.Width, m_canvas.Height));
-            m_canvas.UpdateLayout();
+            try
+            {
+                // Create stream to save image
+                using (FileStream stream = new FileStream(sfd.FileName, FileMode.Create))
+                {
+                    // Update canvas size and draw it to a rendertarget
+                    m_canvas.Measure(new Size(m_canvas.Width, m_canvas.Height));
+                    m_canvas.Arrange(new Rect(0, 0, m_canvas.Width, m_canvas.Height));
+                    m_canvas.UpdateLayout();
 
-            // The pixel size is multiplied by the zoom factor, because LayoutTransform renders the
-            // canvas at the scaled size.
-            RenderTargetBitmap bmp = new RenderTargetBitmap((int)(m_canvas.Width * m_currentScaleFactor), (int)(m_canvas.Height * m_currentScaleFactor), 96, 96, PixelFormats.Pbgra32);
-            bmp.Render(m_canvas);
-            BitmapEncoder encoder = new JpegBitmapEncoder();
-            encoder.Frames.Add(BitmapFrame.Create(bmp));
-            encoder.Save(stream);
-            stream.Close();
+                    // The pixel size is multiplied by the zoom factor, because LayoutTransform renders the
+                    // canvas at the scaled size.
+                    RenderTargetBitmap bmp = new RenderTargetBitmap((int)(m_canvas.Width * m_currentScaleFactor), (int)(m_canvas.Height * m_currentScaleFactor), 96, 96, PixelFormats.Pbgra32);
+                    bmp.Render(m_canvas);
+                    BitmapEncoder encoder = new JpegBitmapEncoder();
+                    encoder.Frames.Add(BitmapFrame.Create(bmp));
+                    encoder.Save(stream);
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK);
+            }
 
             // Reset canvas to default setting
             repaintTree();
@@ -416,6 +423,8 @@ namespace RedBlackTreeSimulator
                     // The tree is replaced only after Deserialize succeeds; on failure the old
                     // tree remains and the error message is shown.
                     m_tree = RBTree<int>.Deserialize(f);
+                    // A branch focused in the old tree is dropped, so the loaded tree is drawn whole.
+                    m_currentRoot = null;
                 }
                 repaintTree();
             }
@@ -502,11 +511,11 @@ namespace RedBlackTreeSimulator
         /// </summary>
         private void btnShowRoot_Click(object sender, RoutedEventArgs e)
         {
-            m_currentRoot = m_tree.Root;
+            m_currentRoot = null;
             repaintTree();
 
-            if(m_currentRoot!=null)
-                m_nodes[m_currentRoot].hoverEffect();
+            if(m_tree.Root!=null)
+                m_nodes[m_tree.Root].hoverEffect();
         }
 
         /// <summary>
@@ -531,8 +540,7 @@ namespace RedBlackTreeSimulator
                 foreach (Node n in m_nodes.Values)
                 {
                     // Parse runs inside the loop, so empty input is never parsed, and with no
-                    // nodes it throws nothing. Other parse errors besides FormatException, such as
-                    // overflow, are not caught.
+                    // nodes it throws nothing.
                     if (n.RBNode.Value == Int32.Parse(tbInsert.Text))
                     {
                         n.PolygonDraw.BringIntoView();
@@ -544,6 +552,10 @@ namespace RedBlackTreeSimulator
             catch (FormatException)
             {
                 // input wasn't an int
+            }
+            catch (OverflowException)
+            {
+                // input is beyond the int range
             }
         }
 
@@ -733,9 +745,10 @@ namespace RedBlackTreeSimulator
         /// </summary>
         private void m_scrollViewer_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
-            // Changes to the main viewer are copied to the history viewer as relative amounts.
-            m_scrollViewer2.ScrollToHorizontalOffset(m_scrollViewer2.HorizontalOffset + e.HorizontalChange);
-            m_scrollViewer2.ScrollToVerticalOffset(m_scrollViewer2.VerticalOffset + e.VerticalChange);
+            // The main viewer's offsets are copied to the history viewer, the same values the drag
+            // sets, so both trees stay at the same place.
+            m_scrollViewer2.ScrollToHorizontalOffset(e.HorizontalOffset);
+            m_scrollViewer2.ScrollToVerticalOffset(e.VerticalOffset);
         }
     }
 }
