@@ -92,7 +92,7 @@ namespace RedBlackTreeSimulator
         /// </summary>
         private void drawTree(RBNode<int> node)
         {
-            int trees = 0;
+            int columns = 0;
             // Nodes are placed by rank: a node of rank r sits (rootRank - r) * 40 + 10 px from the
             // top, so the root lands at y = 10 and each rank lower is 40 px further down. Example:
             // root rank 3 gives myheight 130, and a rank-1 node gets top 90.
@@ -103,8 +103,8 @@ namespace RedBlackTreeSimulator
             {
                 // In-order (LWR) traversal gives each node its own column, 40 px wide, starting at
                 // x = 20, so left-to-right order on screen matches key order.
-                addNode(n, myheight - n.Rank * 40, 20 + trees * 40);
-                trees++;
+                addNode(n, myheight - n.Rank * 40, 20 + columns * 40);
+                columns++;
             }
 
             // Draw the lines connecting the nodes
@@ -116,7 +116,7 @@ namespace RedBlackTreeSimulator
             }
 
             // Example: 5 nodes give a width of 5 * 40 + 20 = 220.
-            m_canvas.Width = (trees) * 40 + 20;
+            m_canvas.Width = columns * 40 + 20;
             m_canvas.Height = myheight - 10;
         }
 
@@ -276,27 +276,27 @@ namespace RedBlackTreeSimulator
                 {
                     // "^N" inserts N random values below max(1000, N*100); for example "^5000"
                     // draws from [0, 500000).
-                    string msString = tbInsert.Text.Substring(1);
+                    string randomInput = tbInsert.Text.Substring(1);
                     Random r = new Random();
-                    if (msString.Contains(":"))
+                    if (randomInput.Contains(":"))
                     {
                         // "^N:a-b" inserts N random values from [a, b). The range must be larger
                         // than N, or an ArgumentException is thrown and caught, and the method
                         // returns null.
-                        string[] strings = msString.Split(':');
-                        int range;
+                        string[] strings = randomInput.Split(':');
+                        int amount;
                         int start;
                         int end;
-                        range = int.Parse(strings[0]);
+                        amount = int.Parse(strings[0]);
                         strings = strings[1].Split('-');
                         start = int.Parse(strings[0]);
                         end = int.Parse(strings[1]);
-                        if ((end - start) <= range) 
+                        if ((end - start) <= amount) 
                         {
                             throw new ArgumentException();
                         }
-                        ints = new int[range];
-                        for (int i = 0; i < range; i++)
+                        ints = new int[amount];
+                        for (int i = 0; i < amount; i++)
                         {
                             // Random.Next excludes the upper bound, so b is never produced, and
                             // duplicates are possible.
@@ -305,7 +305,7 @@ namespace RedBlackTreeSimulator
                     }
                     else
                     {
-                        int amount = int.Parse(msString);
+                        int amount = int.Parse(randomInput);
                         int max = (amount > 1000) ? amount * 100 : 1000;
                         ints = new int[amount];
                         for (int i = 0; i < amount; i++)
@@ -317,9 +317,9 @@ namespace RedBlackTreeSimulator
                 else if (tbInsert.Text.Contains("-"))
                 {
                     // It's a range
-                    string[] startAchor = tbInsert.Text.Split('-');
-                    int start = int.Parse(startAchor[0]);
-                    int end = int.Parse(startAchor[1]);
+                    string[] bounds = tbInsert.Text.Split('-');
+                    int start = int.Parse(bounds[0]);
+                    int end = int.Parse(bounds[1]);
 
                     // "a-b" is inclusive: "3-6" gives 3,4,5,6. A leading minus sign also lands
                     // here and fails to parse, so negative numbers can't be entered. When b < a
@@ -501,8 +501,7 @@ namespace RedBlackTreeSimulator
 
             // The focus is looked up again by value in the live tree, which gives the RBNode
             // object as it is now.
-            RBNode<int> temp = m_tree.Root.Contains(i);
-            m_currentRoot = temp;
+            m_currentRoot = m_tree.Root.Contains(i);
             repaintTree();
         }
 
@@ -600,13 +599,13 @@ namespace RedBlackTreeSimulator
         /// </summary>
         private void m_btnLoad_Click(object sender, RoutedEventArgs e)
         {
-            Microsoft.Win32.OpenFileDialog sfd = new Microsoft.Win32.OpenFileDialog();
-            sfd.DefaultExt = "xml";
-            sfd.Filter = "XML-Dateien |*.xml";
-            sfd.Title = "Load tree";
-            if (sfd.ShowDialog(this) == true)
+            Microsoft.Win32.OpenFileDialog ofd = new Microsoft.Win32.OpenFileDialog();
+            ofd.DefaultExt = "xml";
+            ofd.Filter = "XML-Dateien |*.xml";
+            ofd.Title = "Load tree";
+            if (ofd.ShowDialog(this) == true)
             {
-                loadFromFile(sfd.FileName);
+                loadFromFile(ofd.FileName);
             }            
         }
 
